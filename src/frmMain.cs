@@ -1383,6 +1383,8 @@ namespace myIP
 		{
 			myNotifyIcon.Remove();
 			// The tray icon is removed before exit so it does not stay after the process ends.
+			// Mono's Application.Exit raises Closing, which the handheld's did not: leave it out.
+			this.Closing -= new System.ComponentModel.CancelEventHandler(this.frmMain_Closing);
 			Application.Exit(); 
 		}
 
@@ -1405,7 +1407,7 @@ namespace myIP
 			if (Convert.ToBoolean(inAllowClose))
 			{
 				myNotifyIcon.Remove();
-				System.Windows.Forms.Application.Exit(); 
+				e.Cancel = false;
 			}
 
 		}
@@ -1452,7 +1454,7 @@ namespace myIP
 			}
 
 			/* Get application path */
-			stDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\success.wav";
+			stDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\success.wav";
 
 			mySound = new Sound(stDir);
 			mySound.Play();
@@ -1471,7 +1473,7 @@ namespace myIP
 			}
 
 			/* Get application path */
-			stDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\failure.wav";
+			stDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\failure.wav";
 
 			mySound = new Sound(stDir);
 			mySound.Play();
@@ -1506,7 +1508,7 @@ namespace myIP
 
 
 					// Open the shortcut file and overwrite it with the minimize switch
-					stLinkContents = "\"" + System.IO.Path.GetFullPath(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\"" + " m";
+					stLinkContents = "\"" + System.IO.Path.GetFullPath(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\"" + " m";
 					// Put the length of the string at the start of the string
 					stLinkContents = Convert.ToString(stLinkContents.Length) + "#" + stLinkContents;
 
@@ -1551,7 +1553,7 @@ namespace myIP
 
 
 					// Open the shortcut file and overwrite it without the minimize switch
-					stLinkContents = "\"" + System.IO.Path.GetFullPath(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\"";
+					stLinkContents = "\"" + System.IO.Path.GetFullPath(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\"";
 					// Put the length of the string at the start of the string
 					stLinkContents = Convert.ToString(stLinkContents.Length) + "#" + stLinkContents;
 
@@ -1912,6 +1914,7 @@ namespace myIP
 		/// <summary>
 		/// Filled by the native CreateProcess through the pi argument. hProcess is then waited on.
 		/// </summary>
+		[StructLayout(LayoutKind.Sequential)]
 		public class ProcessInfo 
 		{
 			public IntPtr hProcess = new IntPtr();    /* process handle */
