@@ -6,6 +6,7 @@
  */
 #include <errno.h>
 #include <poll.h>
+#include <pthread.h>
 #include <spawn.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -173,29 +174,40 @@ void *FindWindow(const char *class_name, const char *title)
 	return (void *)found;
 }
 
-int ShowWindow(void *handle, int command)
+/* Iconifies the window once it is shown (waiting up to 10 s), and again whenever it comes back
+ * in the next 2 s: the program activates its window right after showing it, which undoes an
+ * iconify that came first. */
+static void *iconify(void *handle)
 {
 	Window window = (Window)handle;
-	Display *display;
-	XErrorHandler old;
+	Display *display = XOpenDisplay(NULL);
 	XWindowAttributes attributes;
-	XWMHints hints = { 0 };
+	int tries, first = -1;
 
-	if (command != SW_MINIMIZE || !window || !(display = XOpenDisplay(NULL)))
-		return 0;
-	old = XSetErrorHandler(ignore_error);
-	if (XGetWindowAttributes(display, window, &attributes) && attributes.map_state == IsUnmapped) {
-		/* not mapped yet: the window manager iconifies it when it is mapped */
-		hints.flags = StateHint;
-		hints.initial_state = IconicState;
-		XSetWMHints(display, window, &hints);
-	} else {
-		XIconifyWindow(display, window, DefaultScreen(display));
+	if (!display)
+		return NULL;
+	for (tries = 0; tries < 500 && (first < 0 || tries - first < 100); tries++) {
+		if (!XGetWindowAttributes(display, window, &attributes))
+			break;
+		if (attributes.map_state == IsViewable) {
+			XIconifyWindow(display, window, DefaultScreen(display));
+			XSync(display, False);
+			if (first < 0)
+				first = tries;
+		}
+		usleep(20000);
 	}
-	XSync(display, False);
-	XSetErrorHandler(old);
 	XCloseDisplay(display);
-	return 1;
+	return NULL;
+}
+
+int ShowWindow(void *handle, int command)
+{
+	pthread_t thread;
+
+	if (command != SW_MINIMIZE || !handle)
+		return 0;
+	return pthread_create(&thread, NULL, iconify, handle) == 0 && pthread_detach(thread) == 0;
 }
 
 int SetForegroundWindow(void *handle)
