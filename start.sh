@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts myIP as a user would: ./start.sh [m]   (m: start minimized). Build it first (README).
+# Starts myIP as a user would: ./start.sh [m]   (m: start minimized).
 here=$(cd "$(dirname "$0")" && pwd)
 exe="$here/src/bin/Debug/net48/myIP.exe"
 
@@ -38,7 +38,10 @@ if [ -z "$DISPLAY" ]; then
 	xvfb=$!
 	export DISPLAY=":$display"
 	while [ ! -e "/tmp/.X11-unix/X$display" ]; do sleep 0.1; done
-	openbox &
-	trap 'kill $! $xvfb 2>/dev/null' EXIT
+	ready=$(mktemp -u)
+	openbox --startup "touch $ready" &
+	trap 'kill $xvfb 2>/dev/null; rm -f "$ready"' EXIT
+	while [ ! -e "$ready" ]; do sleep 0.1; done
 fi
+[ -e "$exe" ] || dotnet build "$here/src/myIP.csproj"
 mono "$exe" "$@"
