@@ -29,6 +29,8 @@ namespace myIP.Tests
 			Environment.SetEnvironmentVariable("MYIP_SOUND_FILE", soundFile);
 		}
 
+		/// <summary>Bytes played so far: the device writes whole half-second blocks (8000 bytes) while
+		/// playing, the rest when it is closed. success.wav holds 16000, failure.wav 32000.</summary>
 		private long SoundBytes()
 		{
 			Running.Pump(() => false, 3);
@@ -85,7 +87,7 @@ namespace myIP.Tests
 				Assert.Contains("Server pinged!", app.Lines);
 				Assert.Contains("Server is reachable!", app.Lines);
 				Assert.Equal(Color.Green, app.Get<Panel>("myPanel").BackColor);
-				Assert.Equal(8000, SoundBytes());
+				Assert.InRange(SoundBytes(), 8000, 16000);
 			}
 			listener.Stop();
 		}
@@ -103,7 +105,7 @@ namespace myIP.Tests
 				Assert.Contains("Server pinged!", app.Lines);
 				Assert.Contains("Error: Server port not reachable!", app.Lines);
 				Assert.Equal(Color.DarkOrange, app.Get<Panel>("myPanel").BackColor);
-				Assert.Equal(24000, SoundBytes());
+				Assert.InRange(SoundBytes(), 24000, 32000);
 			}
 		}
 
