@@ -56,22 +56,24 @@ namespace EvveRix.Registry
 			myHandles.Remove(hKey);
 		}
 
-		public string ReadString(uint hKey, string stName)
+		private object Read(uint hKey, string stName)
 		{
 			using (Microsoft.Win32.RegistryKey myKey = Open(hKey, false))
 			{
-				object oValue = myKey.GetValue(stName);
-				return oValue == null ? "" : oValue.ToString();
+				return myKey.GetValue(stName);
 			}
+		}
+
+		public string ReadString(uint hKey, string stName)
+		{
+			object oValue = Read(hKey, stName);
+			return oValue == null ? "" : oValue.ToString();
 		}
 
 		public int ReadDWord(uint hKey, string stName)
 		{
-			using (Microsoft.Win32.RegistryKey myKey = Open(hKey, false))
-			{
-				object oValue = myKey.GetValue(stName);
-				return oValue == null ? 0 : Convert.ToInt32(oValue);
-			}
+			object oValue = Read(hKey, stName);
+			return oValue == null ? 0 : Convert.ToInt32(oValue);
 		}
 
 		/// <summary>
