@@ -15,6 +15,14 @@ mkdir -p "$MONO_REGISTRY_PATH/LocalMachine/ident"
 printf '<values>\n<value name="Name"\ntype="string">%s</value>\n</values>\n' "$(hostname)" \
 	> "$MONO_REGISTRY_PATH/LocalMachine/ident/values.xml"
 
+# The startup folder, with the shortcut that the installer left there: length, "#", the exe in quotes.
+startup="${MYIP_STARTUP:-$HOME/.myIP/Startup}"
+mkdir -p "$startup"
+if [ ! -e "$startup/myIP.lnk" ]; then
+	link="\"$exe\""
+	printf '%s#%s' "${#link}" "$link" > "$startup/myIP.lnk"
+fi
+
 # Tahoma, from Debian's fonts-wine, outside fontconfig's folders.
 mkdir -p "$HOME/.myIP"
 cat > "$HOME/.myIP/fonts.conf" <<CONF
