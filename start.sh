@@ -16,11 +16,11 @@ printf '<values>\n<value name="Name"\ntype="string">%s</value>\n</values>\n' "$(
 	> "$MONO_REGISTRY_PATH/LocalMachine/ident/values.xml"
 
 # The startup folder, with the shortcut that the installer left there: length, "#", the exe in quotes.
-startup="${MYIP_STARTUP:-$HOME/.myIP/Startup}"
-mkdir -p "$startup"
-if [ ! -e "$startup/myIP.lnk" ]; then
+export MYIP_STARTUP="${MYIP_STARTUP:-$HOME/.myIP/Startup}"
+mkdir -p "$MYIP_STARTUP"
+if [ ! -e "$MYIP_STARTUP/myIP.lnk" ]; then
 	link="\"$exe\""
-	printf '%s#%s' "${#link}" "$link" > "$startup/myIP.lnk"
+	printf '%s#%s' "${#link}" "$link" > "$MYIP_STARTUP/myIP.lnk"
 fi
 
 # Tahoma, from Debian's fonts-wine, outside fontconfig's folders.
