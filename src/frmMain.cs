@@ -1230,10 +1230,8 @@ namespace myIP
 
 									// GetLastError is read only when IcmpSendEcho returned 0;
 									// otherwise Err stays 0 and the iteration counts as a reply.
-									// Only error 11010 is treated as a timeout, so any other
-									// failure code is still counted as a reply and logged with the
-									// reply buffer's fields.
-									if (Err != 11010)
+									// Any failure code is logged as no reply.
+									if (Err == 0)
 									{
 										// Counts successful replies. Any count above zero makes
 										// the run "pinged" and lets the port check go ahead.

@@ -22,7 +22,10 @@
 #include <X11/Xutil.h>
 
 #define LMEM_ZEROINIT 0x0040
+#define IP_DEST_NET_UNREACHABLE 11002
+#define IP_DEST_HOST_UNREACHABLE 11003
 #define IP_REQ_TIMED_OUT 11010
+#define IP_GENERAL_FAILURE 11050
 #define SW_MINIMIZE 6
 #define CSIDL_STARTUP 0x0007
 
@@ -98,7 +101,8 @@ unsigned int IcmpSendEcho(void *handle, uint32_t dest, const unsigned char *data
 	sum = checksum(out, 8 + size);
 	out[2] = sum; out[3] = sum >> 8;
 	if (sendto(fd, out, 8 + size, 0, (struct sockaddr *)&to, sizeof to) < 0) {
-		last_error = IP_REQ_TIMED_OUT;
+		last_error = errno == ENETUNREACH ? IP_DEST_NET_UNREACHABLE
+			: errno == EHOSTUNREACH ? IP_DEST_HOST_UNREACHABLE : IP_GENERAL_FAILURE;
 		return 0;
 	}
 

@@ -124,6 +124,11 @@ namespace myIP.Tests
 					Assert.Contains("Error: Server ping failed!", app.Lines);
 					Assert.DoesNotContain(app.Lines, l => l.StartsWith("Checking port"));
 					Assert.Equal(Color.Red, app.Get<Panel>("myPanel").BackColor);
+					// check.sh routes 127.0.0.2 as unreachable: the echo fails at once, and is no reply.
+					app.Call("btnClear_Click");
+					app.Ping("127.0.0.2", 80);
+					Assert.Contains("Error: Server ping failed!", app.Lines);
+					Assert.DoesNotContain(app.Lines, l => l.StartsWith("Checking port"));
 				}
 			}
 			finally
