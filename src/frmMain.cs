@@ -1081,8 +1081,6 @@ namespace myIP
 						// A short HTTP request to the server is used to bring up a connection
 						// before the ping. Any failure is ignored, so the ping goes ahead anyway.
 						// The timeout is 10 milliseconds.
-						HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://" + stServer);
-						req.Timeout = 10 ;
 						if (boStopPing == true)
 						{
 							Message = "Ping Cancelled!";
@@ -1095,6 +1093,8 @@ namespace myIP
 
 						try
 						{
+							HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://" + stServer);
+							req.Timeout = 10 ;
 							HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
 							resp.Close();
 						}

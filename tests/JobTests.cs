@@ -146,6 +146,9 @@ namespace myIP.Tests
 				app.Ping("myip-test.invalid", 80);
 				Assert.Equal("Error: Could not resolve!", app.Lines.Last());
 				Assert.Equal(Color.Red, app.Get<Panel>("myPanel").BackColor);
+				// No URI can be made of this name for the dial, which then fails like the lookup.
+				app.Ping("myip test.invalid", 80);
+				Assert.Equal("Error: Could not resolve!", app.Lines.Last());
 				Assert.Equal(0, SoundBytes());
 			}
 		}
