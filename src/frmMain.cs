@@ -1688,10 +1688,17 @@ namespace myIP
 			if (uiHC != 0)  
 			{
 				// This runs on TextChanged, so each edit of the text is saved at once. The value
-				// is written through ToChar, so it must stay within a character's range.
-				inCount = Convert.ToInt32(udCount.Text);
-				stData = System.Convert.ToString(System.Convert.ToChar(inCount)); 
-				myRegistry.WriteString(uiHC, "Count", "REG_DWORD", stData);
+				// is written through ToChar: text that is no number in a character's range, such
+				// as the empty text while editing, is not saved.
+				try
+				{
+					inCount = Convert.ToInt32(udCount.Text);
+					stData = System.Convert.ToString(System.Convert.ToChar(inCount)); 
+					myRegistry.WriteString(uiHC, "Count", "REG_DWORD", stData);
+				}
+				catch
+				{
+				}
 			}
 			myRegistry.CloseKey(uiHC);
 		}
@@ -1772,9 +1779,15 @@ namespace myIP
 
 			if (uiHC != 0)  
 			{
-				inTimeout = Convert.ToInt32(udTimeout.Text);
-				stData = System.Convert.ToString(System.Convert.ToChar(inTimeout)); 
-				myRegistry.WriteString(uiHC, "Timeout", "REG_DWORD", stData);
+				try
+				{
+					inTimeout = Convert.ToInt32(udTimeout.Text);
+					stData = System.Convert.ToString(System.Convert.ToChar(inTimeout)); 
+					myRegistry.WriteString(uiHC, "Timeout", "REG_DWORD", stData);
+				}
+				catch
+				{
+				}
 			}
 			myRegistry.CloseKey(uiHC);
 		}

@@ -179,6 +179,9 @@ namespace myIP.Tests
 				app.Get<NumericUpDown>("udCount").Value = 7;
 				app.Get<NumericUpDown>("udTimeout").Value = 5;
 				app.Get<CheckBox>("chkDialIfNotConnected").CheckState = CheckState.Unchecked;
+				// Text cleared while editing is not saved.
+				app.Get<NumericUpDown>("udCount").Text = "";
+				app.Get<NumericUpDown>("udTimeout").Text = "";
 			}
 			using (Running app = new Running())
 			{
