@@ -760,10 +760,16 @@ namespace myIP
 					stDeviceName = myRegistry.ReadString(uiHC, "Name");
 					lblDeviceName.Text = stDeviceName;
 					// The device name is read from \Ident and resolved. The first address found is
-					// shown as the device IP.
-					IPHostEntry myHost = Dns.GetHostByName(stDeviceName);
-					IPAddress ip = myHost.AddressList[0];
-					lblDeviceIP.Text = ip.ToString();
+					// shown as the device IP; a name that does not resolve leaves the IP as it was.
+					try
+					{
+						IPHostEntry myHost = Dns.GetHostByName(stDeviceName);
+						IPAddress ip = myHost.AddressList[0];
+						lblDeviceIP.Text = ip.ToString();
+					}
+					catch
+					{
+					}
 				}
 				myRegistry.CloseKey(uiHC);
 

@@ -73,6 +73,16 @@ namespace myIP.Tests
 				Assert.Equal(Dns.GetHostName(), app.Get<Label>("lblDeviceName").Text);
 				Assert.Equal(Dns.GetHostByName(Dns.GetHostName()).AddressList[0].ToString(), app.Get<Label>("lblDeviceIP").Text);
 			}
+			// A name that does not resolve leaves the check finished, so pinging is allowed.
+			using (RegistryKey ident = Registry.LocalMachine.CreateSubKey("Ident"))
+			{
+				ident.SetValue("Name", "myip-device.invalid");
+			}
+			using (Running app = new Running())
+			{
+				Assert.Equal("myip-device.invalid", app.Get<Label>("lblDeviceName").Text);
+				Assert.False(app.Get<bool>("boThreadRunning"));
+			}
 		}
 
 		[Fact]
