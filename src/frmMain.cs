@@ -572,13 +572,13 @@ namespace myIP
 				/* Do program initializations. */
 				try
 				{
-					// Exceptions from the form are swallowed, so the process ends without a
-					// message.
+					// An exception from the form ends the process with its trace on the error
+					// output.
 					System.Windows.Forms.Application.Run(new frmMain(stArg));
 				}
-				catch
+				catch (Exception ex)
 				{
-
+					Console.Error.WriteLine(ex);
 				}
 			}
 			else                                        /* else there's already an instance running, so */
