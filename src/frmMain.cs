@@ -1358,6 +1358,10 @@ namespace myIP
 											this.myListBox.Invoke(new System.EventHandler(this.myAddToListBox));
 											this.myPanel.Invoke(new System.EventHandler(this.myPanelAmber));
 										}
+										finally
+										{
+											client.Close();
+										}
 										Message = "";
 										this.myListBox.Invoke(new System.EventHandler(this.myAddToListBox));
 									}
