@@ -1432,7 +1432,7 @@ namespace myIP
 			Byte[] si = new Byte[128];
 			
 
-			CreateProcess
+			if (CreateProcess
 				(ExeName,
 				CmdLine,
 				IntPtr.Zero,
@@ -1442,7 +1442,10 @@ namespace myIP
 				(IntPtr.Zero),
 				(IntPtr.Zero),
 				si,
-				pi);
+				pi) == 0)
+			{
+				return false;
+			}
 
 			// This blocks until the started process ends. INFINITE is -1.
 			WaitForSingleObject(pi.hProcess,INFINITE);
