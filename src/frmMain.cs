@@ -1056,8 +1056,8 @@ namespace myIP
 			/* Indicate a thread is running */
 			boThreadRunning = true;
 
-			int bool2;
-			bool2 = 0;
+			int nReplies;
+			nReplies = 0;
             
 			string stIpAddress = "";
 
@@ -1241,7 +1241,7 @@ namespace myIP
 									{
 										// Counts successful replies. Any count above zero makes
 										// the run "pinged" and lets the port check go ahead.
-										bool2 = bool2 + 1;
+										nReplies = nReplies + 1;
 										Message = String.Format("Reply: bytes={0} time={1}ms TTL={2}",  EchoReply.DataSize, EchoReply.RoundTripTime, EchoReply.Ttl);
 										this.myListBox.Invoke(new System.EventHandler(this.myAddToListBox));
 									}
@@ -1277,7 +1277,7 @@ namespace myIP
 							else
 							{
 								/* Was the ping successful? */
-								if (bool2 > 0)
+								if (nReplies > 0)
 								{
 									Message = "Server pinged!";
 									this.lblStatus.Invoke(new System.EventHandler(this.myUpdateStatus));
@@ -1305,7 +1305,7 @@ namespace myIP
 								{
 									// The port is checked only after at least one ping reply. A
 									// failed ping leaves the panel red without trying the port.
-									if (bool2 > 0)
+									if (nReplies > 0)
 									{
 
 										Message = "";
