@@ -1456,7 +1456,7 @@ namespace myIP
 		private void mySoundSuccess()
 		{
 			Sound mySound;
-			string stDir;
+			string stFile;
 
 			/* Respect the audio notification setting */
 			if (inDisableAudio == 1)
@@ -1465,17 +1465,17 @@ namespace myIP
 			}
 
 			/* Get application path */
-			stDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\success.wav";
+			stFile = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\success.wav";
 
-			mySound = new Sound(stDir);
+			mySound = new Sound(stFile);
 			mySound.Play();
-			stDir = null;
+			stFile = null;
 		}
 
 		private void mySoundFail()
 		{
 			Sound mySound;
-			string stDir;
+			string stFile;
 
 			/* Respect the audio notification setting */
 			if (inDisableAudio == 1)
@@ -1484,11 +1484,11 @@ namespace myIP
 			}
 
 			/* Get application path */
-			stDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\failure.wav";
+			stFile = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\failure.wav";
 
-			mySound = new Sound(stDir);
+			mySound = new Sound(stFile);
 			mySound.Play();
-			stDir = null;
+			stFile = null;
 		}
 
 
