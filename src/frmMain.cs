@@ -556,18 +556,16 @@ namespace myIP
 			string stArg;
 			stArg = "";
 			if (stArgArray.Length != 0) {
-				stArg = stArgArray[0].ToString();
+				stArg = stArgArray[0];
 			}
 
 			/* First, test if an instance of this app is already running; if it is, set that app to the foreground and exit */
 
 			const string myClass = null;           /* Must use this "magic" parm to find any app */
 			IntPtr ptrFindWindow = FindWindow(myClass, myAppName);     /* MY APP */
-			int mh;
-			mh = ptrFindWindow.ToInt32();
 			// FindWindow by title finds any window titled myIP. A second launch brings that window
 			// forward and exits instead of starting again.
-			if (mh == 0)                      /* If there are no instances of myApp running... */
+			if (ptrFindWindow == IntPtr.Zero) /* If there are no instances of myApp running... */
 			{
 				/* Do program initializations. */
 				try
@@ -787,7 +785,7 @@ namespace myIP
 			myNotifyIcon.Add();
 
 			/* Get application path */
-			stAppPath = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase.ToString();
+			stAppPath = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
 
 			/* Get INI details */
 			uint uiHC;
@@ -1183,10 +1181,9 @@ namespace myIP
 							byte [] SendData =  System.Text.ASCIIEncoding.ASCII.GetBytes(new string('\0', 64));
 							// The reply buffer is 255 bytes and is zero-filled by LMEM_ZEROINIT.
 							// The 64 bytes of NUL characters sent are smaller than this.
-							ICMP_ECHO_REPLY EchoReply = new ICMP_ECHO_REPLY((short) 255);
-							EchoReply.DataSize = (short) 255;
-							IntPtr pReply = LocalAlloc(LMEM_ZEROINIT, EchoReply.DataSize);
-							EchoReply.Data = pReply;
+							ICMP_ECHO_REPLY EchoReply = new ICMP_ECHO_REPLY(255);
+							EchoReply.DataSize = 255;
+							EchoReply.Data = LocalAlloc(LMEM_ZEROINIT, EchoReply.DataSize);
 
 							IntPtr hIP = IcmpCreateFile();
 
@@ -1437,10 +1434,10 @@ namespace myIP
 				CmdLine,
 				IntPtr.Zero,
 				IntPtr.Zero,
-				(0),
-				(0),
-				(IntPtr.Zero),
-				(IntPtr.Zero),
+				0,
+				0,
+				IntPtr.Zero,
+				IntPtr.Zero,
 				si,
 				pi) == 0)
 			{
@@ -1469,7 +1466,6 @@ namespace myIP
 
 			mySound = new Sound(stFile);
 			mySound.Play();
-			stFile = null;
 		}
 
 		private void mySoundFail()
@@ -1488,7 +1484,6 @@ namespace myIP
 
 			mySound = new Sound(stFile);
 			mySound.Play();
-			stFile = null;
 		}
 
 
@@ -1941,8 +1936,8 @@ namespace myIP
 		[StructLayout(LayoutKind.Sequential)]
 		public class ProcessInfo 
 		{
-			public IntPtr hProcess = new IntPtr();    /* process handle */
-			public IntPtr hThread = new IntPtr();         /* thread handle */
+			public IntPtr hProcess;    /* process handle */
+			public IntPtr hThread;         /* thread handle */
 			public int ProcessId;       /* global process identifier */
 			public int ThreadId;        /* global thread identifier */
 		}
