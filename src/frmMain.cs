@@ -1082,9 +1082,6 @@ namespace myIP
 						Message = "Dialling...";
 						this.lblStatus.Invoke(new System.EventHandler(this.myUpdateStatus));
 						this.myListBox.Invoke(new System.EventHandler(this.myAddToListBox));
-						// A short HTTP request to the server is used to bring up a connection
-						// before the ping. Any failure is ignored, so the ping goes ahead anyway.
-						// The timeout is 10 milliseconds.
 						if (boStopPing == true)
 						{
 							Message = "Ping Cancelled!";
@@ -1095,6 +1092,9 @@ namespace myIP
 						}
 
 
+						// A short HTTP request to the server is used to bring up a connection
+						// before the ping. Any failure is ignored, so the ping goes ahead anyway.
+						// The timeout is 10 milliseconds.
 						try
 						{
 							HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://" + stServer);
